@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class Autodestruct : MonoBehaviour
+{
+	public float time = 0.5f;
+
+	void Start()
+	{
+		// Hands the object back to the TrashMan pool instead of destroying it.
+		TrashMan.despawnAfterDelay(gameObject, time);
+	}
+}
