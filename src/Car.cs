@@ -135,7 +135,7 @@ public class Car : MonoBehaviour
         // sparks
         showLeftSparks = false;
         showRightSparks = false;
-        if (game.gameMode == Game.GameModes.Marathon)
+        if (game.gameMode == Game.GameModes.Normal)
         {
             // Lanes span phase 0 to 1 with laneCount-1 gaps. For example, 3 lanes gives a width of
             // 0.5.

@@ -81,7 +81,7 @@ public class GameState : MonoBehaviour
 		}
 		case InterfaceElement.PauseButton:
 		{
-			return state == GameStates.Playing || state == GameStates.Pause;
+			return state == GameStates.Play || state == GameStates.Pause;
 		}
 		case InterfaceElement.RetryPanel:
 		{
