@@ -237,6 +237,8 @@ public class Game : MonoBehaviour
 
 		if(!paused && !rewinding)
 			GameUpdate(Time.fixedDeltaTime);
+		else if(!paused)
+			GameRewind(Time.fixedDeltaTime);
 
 		camScratches.enabled = GameState.ShouldShow(InterfaceElement.ScratchEffect) && !noFx;
 		camGrayscale.enabled = GameState.ShouldShow(InterfaceElement.GreyEffect) && !noFx;
@@ -808,8 +810,8 @@ public class Game : MonoBehaviour
 	void GameRewind(float deltaTime)
 	{
 		// Drops the newest frame and puts the car on the one before it. The loop stops at
-		// rewindStopFrameIndex, and that index must be at least 1 or the list would empty.
-		if(recording.Count > rewindStopFrameIndex) 
+		// rewindStopFrameIndex, and never drops the recording's first frame.
+		if(recording.Count > Mathf.Max(1, rewindStopFrameIndex)) 
 		{
 			recording.RemoveAt(recording.Count - 1);
 			GhostFrame gf = recording[recording.Count - 1];

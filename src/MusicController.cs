@@ -45,8 +45,6 @@ public class MusicController : MonoBehaviour
                                ), Time.deltaTime * maxHighpassFrequency * 2);
             }
         }
-        // Negative pitch plays the clip backwards while rewinding.
-        source.pitch = Mathf.Abs(source.pitch) * (game.rewinding ? -1 : 1);
 
         if (game.gameOver)
         {
@@ -58,5 +56,7 @@ public class MusicController : MonoBehaviour
         {
             source.pitch = pitch;
         }
+        // Negative pitch plays the clip backwards while rewinding.
+        source.pitch = Mathf.Abs(source.pitch) * (game.rewinding ? -1 : 1);
     }
 }

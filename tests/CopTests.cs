@@ -1,0 +1,106 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 5, 6, 8 and 10: cops, crashes, the rocket and rewind.</summary>
+public class CopTests : Play
+{
+	[Fact]
+	public void ACopSpawnsAtTheFinishLineAndStartsALapLaterThenTheNewestSpawnsTheNext()
+	{
+		TakeFirstPickup();
+		Assert.True(Drive(() => Game.ghosts.Count == 1, takePickups: false));
+		Ghost first = Game.ghosts[0];
+		Assert.False(first.running);
+		Assert.Equal(0, Phase(first.transform), 2);
+		Assert.True(Frames(() => Shown("Hole"), 3));
+		Run("frames 40");
+		Assert.True(first.signalLeft && first.signalRight || Frames(() => first.signalLeft && first.signalRight, 20));
+		Assert.Equal(1, Game.laps);
+
+		Assert.True(Drive(() => first.running, takePickups: false));
+		Assert.Equal(2, Game.laps);
+		Assert.True(Drive(() => Game.ghosts.Count == 2, takePickups: false));
+		Ghost second = Game.ghosts[1];
+		Assert.False(second.running);
+		Assert.Same(first, Game.responsibleGhost);
+		Assert.True(Drive(() => second.running, takePickups: false));
+		Assert.True(first.running);
+		Run("frames 1");
+		Assert.Matches("^02 0[ 0-9]{3} 0[ 0-9]{2}$", Find<TextMesh>("Timer").text);
+	}
+
+	[Fact]
+	public void TheSawCostsHalfALifeRegainedSlowlyAndNoneLeftIsGameOver()
+	{
+		TakeFirstPickup();
+		Run("click LeftTrackButton", "click LeftTrackButton");
+		Assert.True(Frames(() => Game.car.life < 1));
+		Assert.Equal(0.5f, Game.car.life, 2);
+		Assert.True(Shown("Smoke"));
+		Run("frames 60");
+		Assert.Equal(0.5f + 1 / 15f, Game.car.life, 2);
+
+		Assert.True(Frames(() => Game.gameOver));
+		Assert.Equal(GameStates.GameOver, GameState.GetCurrentState());
+		Assert.True(Shown("Fire") && Shown("Explosion"));
+		Assert.True(Game.crashSound.isPlaying && Game.sound.helicopter.isPlaying);
+		Assert.Equal(5, PlayerPrefs.GetInt("high score"));
+		Assert.Contains("[analytics] gameOver", Output);
+
+		Run("press 960 540", "release");
+		Assert.Equal(GameStates.GameOver, GameState.GetCurrentState());
+		Run("frames 60", "press 960 540", "release");
+		Assert.Equal(GameStates.MainMenu, GameState.GetCurrentState());
+		Assert.True(Game.menuMusic.isPlaying && !Game.music.isPlaying);
+	}
+
+	[Fact]
+	public void TheRocketFreezesCopsBlowsUpThoseItTouchesAndReturnsTheCar()
+	{
+		Assert.True(Drive(() => Game.pickupManager.lastPickedSpecial != null));
+		Run("frames 1");
+		Assert.True(Shown("RocketOnCar") && Shown("RocketHint"));
+		float progress = Game.car.courseProgress, lane = Game.car.lanePhaseTarget;
+		int cops = Game.ghosts.Count;
+
+		Run("click ActionButton");
+		int[] frames = Game.ghosts.ConvertAll(g => g.frameIndex).ToArray();
+		Assert.Equal(Game.GameModes.RocketLauncher, Game.gameMode);
+		Assert.True(Shown("Rocket"));
+		Ghost target = Game.ghosts.Find(g => g.running);
+		while (Game.car.lanePhaseTarget != target.lane)
+		{
+			Run(Game.car.lanePhaseTarget < target.lane ? "click RightTrackButton" : "click LeftTrackButton");
+		}
+		Run("frames 10");
+		Assert.Equal(frames, Game.ghosts.ConvertAll(g => g.frameIndex).ToArray());
+		Assert.True(Frames(() => Game.gameMode == Game.GameModes.Normal));
+		Assert.DoesNotContain(target, Game.ghosts);
+		Assert.True(Game.ghosts.Count < cops);
+		Assert.False(Shown("Rocket"));
+		Assert.InRange(Game.car.courseProgress, progress, progress + 0.02f);
+		Assert.Equal(lane, Game.car.lanePhaseTarget);
+	}
+
+	[Fact]
+	public void RewindTakesTheCarAndCopsBackWithTheMusicReversed()
+	{
+		Run("click RewindButton", "frames 10");
+		Assert.Single(Game.recording);
+
+		TakeFirstPickup();
+		Assert.True(Drive(() => Game.ghosts.Exists(g => g.running) && Game.car.coursePhase > 0.4f, takePickups: false));
+		Ghost cop = Game.ghosts.Find(g => g.running);
+		float progress = Game.car.courseProgress;
+		int copFrame = cop.frameIndex;
+		Run("click RewindButton");
+		Assert.True(Game.rewinding);
+		Assert.True(Game.music.pitch < 0);
+		Assert.True(Frames(() => !Game.rewinding, 30));
+		Assert.True(Game.car.courseProgress < progress);
+		Game.GhostFrame last = Game.recording[Game.recording.Count - 1];
+		Assert.Equal(last.phase, Phase(Game.car.transform), 3);
+		Assert.Equal(last.lane, Lane(Game.car.transform), 3);
+		Assert.True(cop.frameIndex < copFrame);
+	}
+}
