@@ -972,6 +972,7 @@ public class Game : MonoBehaviour
 		newGhost.game = this;
 		newGhost.scaleFactor = 0f;
 		newGhost.progress = gf.progress;
+		newGhost.frameIndex = 0;
 		newGhost.passedGo = false;
 		newGhost.lapSpawned = laps;
 		newGhost.fadingOut = false;

@@ -103,4 +103,20 @@ public class CopTests : Play
 		Assert.Equal(last.lane, Lane(Game.car.transform), 3);
 		Assert.True(cop.frameIndex < copFrame);
 	}
+
+	[Fact]
+	public void ACopTakenBackFromThePoolAfterARetryReplaysFromTheStart()
+	{
+		TakeFirstPickup();
+		Assert.True(Drive(() => Game.ghosts.Count > 0 && Game.ghosts[0].frameIndex > 100, takePickups: false));
+		for (int i = Game.ghosts.Count - 1; i >= 0; i--)
+		{
+			Game.ghosts[i].Explode();
+		}
+		Run("click PauseButton", "click RetryButton");
+		TakeFirstPickup();
+		Assert.True(Drive(() => Game.ghosts.Count > 0, takePickups: false));
+		Run("frames 5");
+		Assert.Equal(0, Game.ghosts[0].frameIndex);
+	}
 }
