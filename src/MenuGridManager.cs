@@ -32,6 +32,7 @@ public class MenuGridManager : MonoBehaviour
         // Assigns each car its grid index and reselects the saved car before any tile reads its
         // state.
         int index = Persistence.CurrentCarIndex;
+        gui.currentCarIndex = index;
         for (int i = 0; i < gui.cars.Length; ++i)
         {
             gui.cars[i].index = i;

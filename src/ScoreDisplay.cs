@@ -72,9 +72,7 @@ public class ScoreDisplay : MonoBehaviour
         // walks leftward by full widths.
         for (int i = 0; i < symbolIndices.Count-1; ++i)
         {
-            // Index 0 (the digit zero) falls into the space branch here, so it is measured as a
-            // space.
-            if (symbolIndices[i] > 0)
+            if (symbolIndices[i] >= 0)
             {
                 cursorStart.x += symbolMeshes[symbolIndices[i]].bounds.extents.x + spacing / 2;
             }
