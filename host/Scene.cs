@@ -368,6 +368,7 @@ public static class Scene
 		Camera tvCamera = Make<Camera>("TVCamera", selection.gameObject);
 		selection.tvCamera = tvCamera.gameObject.AddComponent<TitleWheelSpin>();
 		gui.tvCameraGrayscale = tvCamera.gameObject.AddComponent<Grayscale>();
+		gui.tvCameraGrayscale.enabled = false;
 		foreach (bool prev in new[] { true, false })
 		{
 			TrackSelectionButton arrow = Make<TrackSelectionButton>(prev ? "PrevTrack" : "NextTrack", selection.gameObject);

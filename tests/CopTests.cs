@@ -30,6 +30,16 @@ public class CopTests : Play
 	}
 
 	[Fact]
+	public void ACopBesideTheCarThrowsSparksAndSlowsTimeAndOfTwoCopsThatTouchOneWaits()
+	{
+		Assert.True(Drive(() => Game.car.showLeftSparks || Game.car.showRightSparks));
+		Assert.True(Game.car.leftSparks.emission.enabled || Game.car.rightSparks.emission.enabled);
+		Assert.True(Frames(() => Time.timeScale == 0.75f, 3));
+		Assert.True(Drive(() => Game.ghosts.Exists(g => g.shouldWait > 0), 10000));
+		Assert.Matches("GHOST #[0-9]+ hits GHOST #[0-9]+", Output);
+	}
+
+	[Fact]
 	public void TheSawCostsHalfALifeRegainedSlowlyAndNoneLeftIsGameOver()
 	{
 		TakeFirstPickup();
@@ -74,6 +84,7 @@ public class CopTests : Play
 		}
 		Run("frames 10");
 		Assert.Equal(frames, Game.ghosts.ConvertAll(g => g.frameIndex).ToArray());
+		Assert.False(Shown("ActionButton"));
 		Assert.True(Frames(() => Game.gameMode == Game.GameModes.Normal));
 		Assert.DoesNotContain(target, Game.ghosts);
 		Assert.True(Game.ghosts.Count < cops);
