@@ -91,20 +91,23 @@ public abstract class Play : IDisposable
 		float carPhase = Phase(Game.car.transform);
 		bool Near(float phase, float at) =>
 			Mathf.Abs(at - lane) < 0.2f && Mathf.Abs(Mathf.Repeat(phase - carPhase + 0.5f, 1) - 0.56f) < 0.08f;
-		foreach (GameObject thing in new[] { Engine.Find("Saw"), takePickups ? null : Engine.Find("Pickups") })
+		foreach (Transform t in new[] { Engine.Find("Saw")?.transform, takePickups ? null : Pickup(Game.pickupManager) })
 		{
-			Transform t = thing?.transform.childCount > 0 ? Pickup(thing.GetComponent<Pickups>()) : thing?.transform;
 			if (t != null && Near(Phase(t), Lane(t)))
 			{
 				return true;
 			}
 		}
-		foreach (Ghost ghost in Game.ghosts)
+		foreach (Ghost ghost in Game.ghosts.FindAll(g => !g.crashed))
 		{
 			int from = ghost.running ? ghost.frameIndex : 0;
-			for (int f = from; !ghost.crashed && f < Mathf.Min(from + 40, Game.recording.Count); f++)
+			if (Near(Phase(ghost.transform), Lane(ghost.transform)))
 			{
-				if (Near(Phase(ghost.transform), Lane(ghost.transform)) || Near(Game.recording[f].phase, Game.recording[f].lane))
+				return true;
+			}
+			for (int f = from; f < Mathf.Min(from + 40, Game.recording.Count); f++)
+			{
+				if (Near(Game.recording[f].phase, Game.recording[f].lane))
 				{
 					return true;
 				}
@@ -113,7 +116,9 @@ public abstract class Play : IDisposable
 		return false;
 	}
 
-	static Transform Pickup(Pickups pickups) => pickups.currentPickupIndex < 0 ? null : pickups.pickups[pickups.currentPickupIndex].transform;
+	/// <summary>The pickup waiting on the track, if any.</summary>
+	static Transform Pickup(Pickups pickups) =>
+		pickups.IsPickupAvailable() && pickups.currentPickupIndex >= 0 ? pickups.pickups[pickups.currentPickupIndex].transform : null;
 
 	static bool Free(float from, float to, bool takePickups)
 	{
@@ -132,7 +137,7 @@ public abstract class Play : IDisposable
 	{
 		float current = Game.car.lanePhaseTarget;
 		Pickups pickups = Game.pickupManager;
-		if (takePickups && pickups.IsPickupAvailable() && Pickup(pickups) != null)
+		if (takePickups && Pickup(pickups) != null)
 		{
 			float lane = Mathf.RoundToInt(Lane(Pickup(pickups)) * 4) / 4f;
 			if (Mathf.Repeat(0.75f - Phase(Game.car.transform), 1) < 0.3f && Free(current, lane, true))

@@ -203,7 +203,6 @@ namespace UnityEngine
 		{
 			public float constantMin, constantMax;
 			public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
-			public float constant => constantMax;
 		}
 	}
 }

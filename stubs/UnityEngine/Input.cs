@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None, Backspace, Tab, Return, Escape, Space, UpArrow, DownArrow, RightArrow, LeftArrow }
+	public enum KeyCode { None, Return, Escape, Space, UpArrow, DownArrow, RightArrow, LeftArrow }
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -23,11 +23,11 @@ namespace UnityEngine
 		static readonly bool[] buttons = new bool[3], held = new bool[3], heldBefore = new bool[3];
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 		static HashSet<KeyCode> keysHeld = new HashSet<KeyCode>(), keysHeldBefore = new HashSet<KeyCode>();
-		static Touch[] touchList = new Touch[0];
 
 		public static Vector3 mousePosition { get; private set; }
-		public static Touch[] touches => touchList;
-		public static int touchCount => touchList.Length;
+		/// <summary>No touch screen here: there are no touches.</summary>
+		public static Touch[] touches => new Touch[0];
+		public static int touchCount => 0;
 
 		/// <summary>The mouse pointer, in screen pixels.</summary>
 		public static void SetMousePosition(Vector3 position) => mousePosition = position;
@@ -48,15 +48,11 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The touches of the following frames; none unless set.</summary>
-		public static void SetTouches(params Touch[] list) => touchList = list;
-
 		public static bool GetMouseButton(int button) => held[button];
 		public static bool GetMouseButtonDown(int button) => held[button] && !heldBefore[button];
 		public static bool GetMouseButtonUp(int button) => !held[button] && heldBefore[button];
 		public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => keysHeld.Contains(key) && !keysHeldBefore.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => !keysHeld.Contains(key) && keysHeldBefore.Contains(key);
 		public static bool anyKey => keysHeld.Count > 0 || Array.IndexOf(held, true) >= 0;
 		public static bool anyKeyDown => !keysHeld.IsSubsetOf(keysHeldBefore) || GetMouseButtonDown(0) || GetMouseButtonDown(1) || GetMouseButtonDown(2);
 
@@ -76,7 +72,6 @@ namespace UnityEngine
 			keys.Clear();
 			keysHeld.Clear();
 			keysHeldBefore.Clear();
-			touchList = new Touch[0];
 			mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
 		}
 	}

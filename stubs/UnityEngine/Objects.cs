@@ -17,8 +17,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original);
 
 		internal Object CopyFields() => (Object)MemberwiseClone();
-
-		public override string ToString() => name;
 	}
 
 	public sealed class GameObject : Object
@@ -37,7 +35,6 @@ namespace UnityEngine
 		public GameObject() : this("New Game Object") { }
 
 		public Transform transform => (Transform)components[0];
-		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -152,9 +149,6 @@ namespace UnityEngine
 			get => parentField;
 			set => SetParent(value, true);
 		}
-
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 
 		public void SetParent(Transform newParent, bool worldPositionStays = true)
 		{
