@@ -396,7 +396,7 @@ public static class Scene
 		for (int i = 0; i < ids.Length; i++)
 		{
 			CarouselCharacter card = Make<CarouselCharacter>(names[i] + "Card", carousel.slider.gameObject);
-			card.transform.localPosition = new Vector3(2 * i, 0, 0);
+			card.transform.localPosition = new Vector3(-i, 0, 0);
 			card.characterID = ids[i];
 			card.price = prices[i];
 			carousel.characters[i] = card;

@@ -28,6 +28,12 @@ public class DisplayTests : Play
 	[Fact]
 	public void EveryEffectRunsAndPooledEffectsReturnToThePool()
 	{
+		// Each run picks a light rig at random; the night one flickers and turns the headlights on.
+		for (int i = 0; i < 10 && !Shown("NightLight"); i++)
+		{
+			Run("click PauseButton", "click RetryButton");
+		}
+		Assert.True(Shown("NightLight") && Shown("Headlights"));
 		Assert.True(Drive(() => Game.laps >= 4));
 		Run("frames 60");
 		Assert.Contains(Engine.Objects, o => o.name == "Poof" && o != Game.poofPrefab);
@@ -40,7 +46,8 @@ public class DisplayTests : Play
 		Run("frames 1");
 		Assert.NotEqual(stripes, Find<Image>("Stripes").color);
 		Assert.InRange(Game.music.timeSamples, 0.1f * Game.music.clip.samples, 0.9f * Game.music.clip.samples);
-		Run("click PauseButton", "click EjectButton", "frames 30", "click VanTile", "frames 30");
+		Run("click PauseButton", "click EjectButton", "frames 30", "click VanTile", "click VanCard", "frames 30");
 		Assert.NotEqual(Vector3.zero, Engine.Find("BuyLabel").transform.localScale);
+		Assert.True(Engine.Find("VanCard").transform.localScale.x > Engine.Find("TaxiCard").transform.localScale.x);
 	}
 }

@@ -27,15 +27,17 @@ public class RunTests : Play
 	[Fact]
 	public void SteeringMovesOneLanePerStepAndAFlippedCameraSwapsSides()
 	{
-		Run("press 960 540", "move 1100 540");
-		Assert.Equal(1f, Game.car.lanePhaseTarget);
+		Run("press 960 540", "move 820 540");
+		Assert.Equal(0.5f, Game.car.lanePhaseTarget);
 		Assert.True(Game.sound.screechAccumulator > 0);
-		Run("release", "click LeftTrackButton");
-		Assert.Equal(0.75f, Game.car.lanePhaseTarget);
+		Run("frames 20", "move 680 540");
+		Assert.Equal(0.25f, Game.car.lanePhaseTarget);
+		Run("release", "click RightTrackButton");
+		Assert.Equal(0.5f, Game.car.lanePhaseTarget);
 
 		// In Tap mode a press in the left half goes one lane in, the Right key one lane out; with the
 		// camera flipped the sides swap.
-		Run("click PauseButton", "click ControlsButton", "click PauseButton", "key LeftArrow");
+		Run("click PauseButton", "click ControlsButton", "click PauseButton", "key RightArrow");
 		float lane = Game.car.lanePhaseTarget;
 		Run("press 300 500", "release");
 		Assert.Equal(lane - 0.25f, Game.car.lanePhaseTarget);
@@ -76,16 +78,16 @@ public class RunTests : Play
 		Run("frames 120");
 		Assert.Equal("55", Find<Text>("CashFg").text);
 
-		// Half a lap on a new pickup comes; unclaimed, it stays for as many half laps as its type's
-		// number, then another comes.
+		// Half a lap on a new pickup comes; unclaimed, it stays for as many laps as its type's number,
+		// then another comes.
 		float Progress() => Game.car.courseProgress;
 		Assert.True(Frames(() => Progress() > 0.5f));
 		Assert.True(Game.pickupManager.IsPickupAvailable());
 		int misses = (int)Game.pickupManager.GetCurrentPickupType();
-		for (int half = 1; half <= misses + 1; half++)
+		for (int lap = 1; lap <= misses + 1; lap++)
 		{
-			Assert.True(Drive(() => Progress() > 0.5f + half, takePickups: false));
-			Assert.Equal(half % (misses + 1), Game.pickupManager.misses);
+			Assert.True(Drive(() => Progress() > 0.5f + lap, takePickups: false));
+			Assert.Equal(lap % (misses + 1), Game.pickupManager.misses);
 		}
 	}
 

@@ -72,7 +72,7 @@ namespace UnityEngine
 		/// <summary>Moves the play position on by the frame's time at the source's pitch.</summary>
 		internal void Advance(float seconds)
 		{
-			if (!isPlaying || !isActiveAndEnabled)
+			if (!isPlaying || !clip || !isActiveAndEnabled)
 			{
 				return;
 			}
