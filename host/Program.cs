@@ -29,6 +29,8 @@ public static class Program
 		{
 			return;
 		}
+		// An object's name may hold spaces ("Ghost #1"): it is the rest of the line.
+		string name = string.Join(" ", words, 1, words.Length - 1);
 		try
 		{
 			switch (words[0])
@@ -55,11 +57,11 @@ public static class Program
 					Input.SetMouseButton(0, false);
 					Engine.Frame();
 					return;
-				case "click" when words.Length == 2:
-					GameObject target = Engine.Find(words[1]);
+				case "click" when words.Length > 1:
+					GameObject target = Engine.Find(name);
 					if (target == null)
 					{
-						Console.WriteLine("no active object named " + words[1]);
+						Console.WriteLine("no active object named " + name);
 						return;
 					}
 					Engine.Click(target);
@@ -67,8 +69,8 @@ public static class Program
 				case "show" when words.Length == 1:
 					Show();
 					return;
-				case "show" when words.Length == 2:
-					Show(words[1]);
+				case "show":
+					Show(name);
 					return;
 			}
 		}
