@@ -819,11 +819,13 @@ public class Game : MonoBehaviour
 
 			car.courseProgress = gf.progress;
 			car.coursePhase = gf.phase;
+			car.previousPhase = gf.phase;
 			car.lanePhaseTarget = gf.lane;
 			car.lanePhase = gf.lane;
 			MoveBody(car.rb, car.lanePhase, car.coursePhase);
 
 			for(int i = 0; i < ghosts.Count; i++)
+			if(ghosts[i].running && !ghosts[i].crashed && !ghosts[i].turnedOver)
 			{
 				ghosts[i].frameIndex --;
 				MoveGhost(ghosts[i]);				
@@ -1033,7 +1035,7 @@ public class Game : MonoBehaviour
 
 			ghost.laneTarget = currentFrame.lane;
 			
-			ghost.passedGo = ghost.previousPhase > currentFrame.phase;
+			ghost.passedGo = !rewinding && ghost.previousPhase > currentFrame.phase;
 			ghost.previousPhase = currentFrame.phase;
 
 			ghost.currentFrame = currentFrame;

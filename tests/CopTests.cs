@@ -94,16 +94,17 @@ public class CopTests : Play
 	}
 
 	[Fact]
-	public void RewindTakesTheCarAndCopsBackWithTheMusicReversed()
+	public void RewindTakesTheCarAndRunningCopsBackWithTheMusicReversedAndCountsNoLap()
 	{
 		Run("click RewindButton", "frames 10");
 		Assert.Single(Game.recording);
 
 		TakeFirstPickup();
-		Assert.True(Drive(() => Game.ghosts.Exists(g => g.running) && Game.car.coursePhase > 0.4f, takePickups: false));
-		Ghost cop = Game.ghosts.Find(g => g.running);
-		float progress = Game.car.courseProgress;
-		int copFrame = cop.frameIndex;
+		Assert.True(Drive(() => Game.ghosts.FindAll(g => g.running).Count == 2 && Game.ghosts.Exists(g => !g.running) && Game.car.coursePhase > 0.4f, takePickups: false));
+		Ghost cop = Game.ghosts.Find(g => g.running), wreck = Game.ghosts.FindLast(g => g.running), waiting = Game.ghosts.Find(g => !g.running);
+		wreck.Crash();
+		float progress = Game.car.courseProgress, speed = Game.car.speed, wreckPhase = Phase(wreck.transform);
+		int copFrame = cop.frameIndex, laps = Game.laps, cops = Game.ghosts.Count;
 		Run("click RewindButton");
 		Assert.True(Game.rewinding);
 		Assert.True(Game.music.pitch < 0);
@@ -113,6 +114,13 @@ public class CopTests : Play
 		Assert.Equal(last.phase, Phase(Game.car.transform), 3);
 		Assert.Equal(last.lane, Lane(Game.car.transform), 3);
 		Assert.True(cop.frameIndex < copFrame);
+
+		Run("frames 2");
+		Assert.Equal(laps, Game.laps);
+		Assert.Equal(speed, Game.car.speed);
+		Assert.False(waiting.running);
+		Assert.Equal(cops, Game.ghosts.Count);
+		Assert.Equal(wreckPhase, Phase(wreck.transform), 3);
 	}
 
 	[Fact]
