@@ -896,7 +896,7 @@ public class Game : MonoBehaviour
 
 	public void StartNewGhost()
 	{
-		if(ghosts.Count > 0)
+		if(ghosts.Contains(newGhost))
 			StartGhost(newGhost);
 	}
 
@@ -975,6 +975,7 @@ public class Game : MonoBehaviour
 		newGhost.scaleFactor = 0f;
 		newGhost.progress = gf.progress;
 		newGhost.frameIndex = 0;
+		newGhost.currentFrame = new GhostFrame();
 		newGhost.passedGo = false;
 		newGhost.lapSpawned = laps;
 		newGhost.fadingOut = false;

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -67,7 +68,7 @@ public class CopTests : Play
 	[Fact]
 	public void TheRocketFreezesCopsBlowsUpThoseItTouchesAndReturnsTheCar()
 	{
-		Assert.True(Drive(() => Game.pickupManager.lastPickedSpecial != null));
+		Assert.True(Drive(() => Game.pickupManager.lastPickedSpecial != null && Game.ghosts.Exists(g => !g.running)));
 		Run("frames 1");
 		Assert.True(Shown("RocketOnCar") && Shown("RocketHint"));
 		float progress = Game.car.courseProgress, lane = Game.car.lanePhaseTarget;
@@ -77,7 +78,7 @@ public class CopTests : Play
 		int[] frames = Game.ghosts.ConvertAll(g => g.frameIndex).ToArray();
 		Assert.Equal(Game.GameModes.RocketLauncher, Game.gameMode);
 		Assert.True(Shown("Rocket"));
-		Ghost target = Game.ghosts.Find(g => g.running);
+		Ghost target = Game.ghosts.Find(g => !g.running);
 		while (Game.car.lanePhaseTarget != target.lane)
 		{
 			Run(Game.car.lanePhaseTarget < target.lane ? "click RightTrackButton" : "click LeftTrackButton");
@@ -91,6 +92,11 @@ public class CopTests : Play
 		Assert.False(Shown("Rocket"));
 		Assert.InRange(Game.car.courseProgress, progress, progress + 0.02f);
 		Assert.Equal(lane, Game.car.lanePhaseTarget);
+
+		// The cop blown up while it waited is started by no one: none stands outside the cops.
+		bool Stray() => Engine.Objects.Any(o => o.activeSelf && o.GetComponent<Ghost>() is Ghost g && !Game.ghosts.Contains(g));
+		Assert.True(Drive(() => Stray() || Game.ghosts.Count == cops, takePickups: false));
+		Assert.False(Stray());
 	}
 
 	[Fact]
@@ -124,10 +130,11 @@ public class CopTests : Play
 	}
 
 	[Fact]
-	public void ACopTakenBackFromThePoolAfterARetryReplaysFromTheStart()
+	public void ACopTakenBackFromThePoolAfterARetryReplaysFromTheStartAndWaitsAtTheStartLine()
 	{
 		TakeFirstPickup();
-		Assert.True(Drive(() => Game.ghosts.Count > 0 && Game.ghosts[0].frameIndex > 100, takePickups: false));
+		Assert.True(Drive(() => Game.ghosts.Count > 0 && Game.ghosts[0].frameIndex > 100 && Mathf.Abs(Game.ghosts[0].currentFrame.phase - 0.5f) < 0.1f, takePickups: false));
+		float ended = Game.ghosts[0].currentFrame.phase;
 		for (int i = Game.ghosts.Count - 1; i >= 0; i--)
 		{
 			Game.ghosts[i].Explode();
@@ -137,5 +144,10 @@ public class CopTests : Play
 		Assert.True(Drive(() => Game.ghosts.Count > 0, takePickups: false));
 		Run("frames 5");
 		Assert.Equal(0, Game.ghosts[0].frameIndex);
+
+		// No sparks beside the middle lane where the cop's last replay ended.
+		Run("click RightTrackButton");
+		Assert.True(Frames(() => Mathf.Abs(Game.car.coursePhase - ended) < 0.005f));
+		Assert.False(Game.car.showLeftSparks || Game.car.showRightSparks);
 	}
 }
