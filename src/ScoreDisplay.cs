@@ -61,12 +61,6 @@ public class ScoreDisplay : MonoBehaviour
         }
 
 
-        // Text with no recognised symbols leaves the previous mesh in place.
-        if (symbolIndices.Count == 0)
-        {
-            return;
-        }
-
         Vector3 cursorStart = Vector3.zero;
         // Sums half-widths of all but the last symbol to find a starting offset; the cursor then
         // walks leftward by full widths.
@@ -81,7 +75,11 @@ public class ScoreDisplay : MonoBehaviour
                 cursorStart.x += spaceWidth / 2 + spacing / 2;
             }
         }
-        cursorStart.x += symbolMeshes[symbolIndices[0]].bounds.extents.x;
+        // Text with no recognised symbols combines nothing and gives an empty mesh.
+        if (symbolIndices.Count > 0)
+        {
+            cursorStart.x += symbolMeshes[symbolIndices[0]].bounds.extents.x;
+        }
 
         Vector3 cursorShift = Vector3.zero;
         CombineInstance[] combinedSymbolMeshes = new CombineInstance[symbolIndices.Count];

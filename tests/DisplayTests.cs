@@ -23,6 +23,10 @@ public class DisplayTests : Play
 		Run("frames 2");
 		Assert.Equal(3 * score.symbolMeshes[0].vertices.Length, Shown().vertices.Length);
 		Assert.Equal((3 * Width(1) + Width(0) + score.spaceWidth + 3 * score.spacing) / 2, Shown().bounds.max.x, 4);
+
+		// A retry's score of 0 shows nothing until the next cash.
+		Run("click PauseButton", "click RetryButton", "frames 2");
+		Assert.Empty(Shown().vertices);
 	}
 
 	[Fact]
