@@ -89,7 +89,10 @@ public static class Program
 	}
 
 	static string Plain(object value) =>
-		value is float f ? f.ToString("0.###", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture).Replace("\n", "\\n");
+		value is float f ? f.ToString("0.###", CultureInfo.InvariantCulture)
+		: value is Color c ? "(" + string.Join(", ", new[] { c.r, c.g, c.b }.Select(v => Plain(v))) + ")"
+		: value is Mesh mesh ? mesh.vertices.Length + " vertices"
+		: Convert.ToString(value, CultureInfo.InvariantCulture).Replace("\n", "\\n");
 
 	/// <summary>The game state, the texts on show and the sounds that can be heard.</summary>
 	static void Show()
@@ -127,7 +130,7 @@ public static class Program
 			{
 				object value = m is FieldInfo f ? f.GetValue(c)
 					: m is PropertyInfo p && p.CanRead && p.GetIndexParameters().Length == 0 ? p.GetValue(c) : null;
-				if (value != null && m.Name != "name" && m.Name != "tag" && (value.GetType().IsPrimitive || value is string || value is Enum))
+				if (value != null && m.Name != "name" && m.Name != "tag" && (value.GetType().IsPrimitive || value is string || value is Enum || value is Color || value is Mesh))
 				{
 					Console.WriteLine("    " + m.Name + " = " + Plain(value));
 				}

@@ -1,6 +1,7 @@
-// The game's scene, built in code as ../shared/SCENE.md lays it out: Unity would load it from a scene
-// file. Only what the scripts read is built; art is a blank placeholder (empty objects, plain
-// materials, blank meshes and clips). The start and the tests both begin their scene here.
+// The game's scene, built in code: Unity would load it from a scene file. It holds the objects the
+// scripts find or are handed, their links and the values they start with; only what the scripts
+// read is built, and art is a blank placeholder (empty objects, plain materials, blank meshes and
+// clips). The start and the tests both begin their scene here.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -294,7 +295,12 @@ public static class Scene
 		game.blitz = Make<Light>("Flash").gameObject.AddComponent<Blitz>();
 		GameObject nightLights = Make("NightLights", null, "Use Headlights");
 		game.lightRigs = new[] { Make("DayLights"), nightLights };
-		Make<Light>("NightLight", nightLights).gameObject.AddComponent<LightFlicker>();
+		LightFlicker flicker = Make<Light>("NightLight", nightLights).gameObject.AddComponent<LightFlicker>();
+		flicker.minIntensity = 0.5f;
+		flicker.maxIntensity = 1;
+		flicker.minInterval = 0.05f;
+		flicker.maxInterval = 0.3f;
+		flicker.intensityDampen = 20;
 		game.holeInTheGround = Make("Hole");
 		game.policeWarningBump = Make("WarningBump").transform;
 		game.guides = new[] { Make("Guide") };
@@ -307,6 +313,7 @@ public static class Scene
 		gui.cashTextFg = Make<Text>("CashFg", g);
 		GameObject pauseButton = Button("PauseButton", g, gui.TapPauseButton).gameObject;
 		gui.pauseButtonText = Make<Text>("PauseText", pauseButton);
+		gui.pauseButtonText.text = "\n||";
 		Button("LeftTrackButton", g, gui.TapLeftTrack);
 		Button("RightTrackButton", g, gui.TapRightTrack);
 		Button("RewindButton", g, gui.TapRewind);

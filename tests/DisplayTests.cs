@@ -38,6 +38,9 @@ public class DisplayTests : Play
 			Run("click PauseButton", "click RetryButton");
 		}
 		Assert.True(Shown("NightLight") && Shown("Headlights"));
+		Light light = Find<Light>("NightLight");
+		Color colour = light.color;
+		Assert.True(Frames(() => !light.color.Equals(colour), 10));
 		Assert.True(Drive(() => Game.laps >= 4));
 		Run("frames 60");
 		Assert.Contains(Engine.Objects, o => o.name == "Poof" && o != Game.poofPrefab);

@@ -12,6 +12,7 @@ public class MenuTests : Play
 	[Fact]
 	public void PauseFreezesTheRunRetryRestartsItAndEjectGoesToTheMenu()
 	{
+		Assert.Equal("\n||", Find<Text>("PauseText").text);
 		TakeFirstPickup();
 		Assert.True(Drive(() => Game.ghosts.Count > 0, takePickups: false));
 		Run("click PauseButton");
