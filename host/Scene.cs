@@ -128,12 +128,13 @@ public static class Scene
 		car.leftSparks = Make<ParticleSystem>("LeftSparks", carObject);
 		car.rightSparks = Make<ParticleSystem>("RightSparks", carObject);
 		car.listener = Make<AudioListener>("Listener", carObject);
+		string[] carNames = { "Taxi", "Van", "Truck" };
 		string[] carIDs = { "taxi", "van", "truck" };
 		float[] carSpeeds = { 1, 1.2f, 1.5f };
 		CarVariation[] models = new CarVariation[3];
 		for (int i = 0; i < 3; i++)
 		{
-			models[i] = Make<CarVariation>(new[] { "Taxi", "Van", "Truck" }[i], carObject);
+			models[i] = Make<CarVariation>(carNames[i], carObject);
 			models[i].characterID = carIDs[i];
 			models[i].speedMultiplier = carSpeeds[i];
 			models[i].itemHolder = Make("Holder", models[i].gameObject).transform;
@@ -384,7 +385,7 @@ public static class Scene
 		}
 		Make<TVScreen>("TVScreen", selection.gameObject);
 
-		game.carCrousel = Carousel("Car", menu, false, new[] { "Taxi", "Van", "Truck" }, carIDs, carPrices);
+		game.carCrousel = Carousel("Car", menu, false, carNames, carIDs, carPrices);
 		game.trackCarousel = Carousel("Track", menu, true, new[] { "Level1", "Level2", "Level3" },
 			new[] { "track1", "track2", "track3" }, new[] { 0, 100, 200 });
 	}
