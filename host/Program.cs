@@ -113,7 +113,7 @@ public static class Program
 		Console.WriteLine("playing: " + string.Join(" ", heard));
 	}
 
-	/// <summary>The object's active flag and world position, and its components' plain public members.</summary>
+	/// <summary>The object's active flag, world position and scale, and its components' plain public members.</summary>
 	static void Show(string name)
 	{
 		GameObject go = Engine.Find(name) ?? Engine.Objects.FirstOrDefault(o => o.name == name);
@@ -122,7 +122,7 @@ public static class Program
 			Console.WriteLine("no object named " + name);
 			return;
 		}
-		Console.WriteLine(go.name + ": active " + go.activeSelf + ", in hierarchy " + go.activeInHierarchy + ", position " + go.transform.position);
+		Console.WriteLine(go.name + ": active " + go.activeSelf + ", in hierarchy " + go.activeInHierarchy + ", position " + go.transform.position + ", scale " + go.transform.localScale);
 		foreach (Component c in go.GetComponents<Component>())
 		{
 			Console.WriteLine("  " + c.GetType().Name);

@@ -109,7 +109,7 @@ public class Ghost : MonoBehaviour
 			Explode();
 		}
 
-		transform.localScale = game.car.scale * Vector3.one;
+		transform.localScale = game.car.scale * scaleFactor * Vector3.one;
 
 		// Switch lane position without lerping
 		lane = laneTarget;

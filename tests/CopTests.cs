@@ -14,7 +14,9 @@ public class CopTests : Play
 		Assert.False(first.running);
 		Assert.Equal(0, Phase(first.transform), 2);
 		Assert.True(Frames(() => Shown("Hole"), 3));
+		Assert.InRange(first.transform.localScale.x, 0.001f, Game.car.scale / 2);
 		Run("frames 40");
+		Assert.Equal(Game.car.scale, first.transform.localScale.x);
 		Assert.True(first.signalLeft && first.signalRight || Frames(() => first.signalLeft && first.signalRight, 20));
 		Assert.Equal(1, Game.laps);
 
