@@ -75,10 +75,11 @@ public class ScoreDisplay : MonoBehaviour
                 cursorStart.x += spaceWidth / 2 + spacing / 2;
             }
         }
-        // Text with no recognised symbols combines nothing and gives an empty mesh.
+        // Text with no recognised symbols combines nothing and gives an empty mesh; a leading space
+        // adds half its width.
         if (symbolIndices.Count > 0)
         {
-            cursorStart.x += symbolMeshes[symbolIndices[0]].bounds.extents.x;
+            cursorStart.x += symbolIndices[0] >= 0 ? symbolMeshes[symbolIndices[0]].bounds.extents.x : spaceWidth / 2;
         }
 
         Vector3 cursorShift = Vector3.zero;
@@ -108,6 +109,7 @@ public class ScoreDisplay : MonoBehaviour
                 cursorShift += Vector3.right * (combinedSymbolMeshes[i].mesh.bounds.extents.x * 2 + spacing);
             }
         }
+        Destroy(outputMesh);
         outputMesh = new Mesh();
         outputMesh.CombineMeshes(combinedSymbolMeshes);
 

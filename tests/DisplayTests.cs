@@ -27,6 +27,10 @@ public class DisplayTests : Play
 		// A retry's score of 0 shows nothing until the next cash.
 		Run("click PauseButton", "click RetryButton", "frames 2");
 		Assert.Empty(Shown().vertices);
+
+		// A text may start with a space.
+		score.SetText(" 1");
+		Assert.Equal(score.symbolMeshes[1].vertices.Length, Shown().vertices.Length);
 	}
 
 	[Fact]

@@ -16,6 +16,15 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original);
 
+		/// <summary>Marks the object destroyed, so it tests false from then on; null is ignored.</summary>
+		public static void Destroy(Object obj)
+		{
+			if (!ReferenceEquals(obj, null))
+			{
+				obj.destroyed = true;
+			}
+		}
+
 		internal Object CopyFields() => (Object)MemberwiseClone();
 	}
 
