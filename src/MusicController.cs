@@ -41,7 +41,7 @@ public class MusicController : MonoBehaviour
                                             Mathf.InverseLerp(0.3f,
                                                               0,
                                                               game.car.actualSpeed
-                                                       ), 2) - (1 - game.car.life)
+                                                       ), 2) + (1 - game.car.life)
                                ), Time.deltaTime * maxHighpassFrequency * 2);
             }
         }
