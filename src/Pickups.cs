@@ -168,10 +168,13 @@ public class Pickups : MonoBehaviour
                         if (!track.itemWasObtained[i])
                         {
                             track.itemWasObtained[i] = true;
-                            track.conditionMascots[i].SetActive(true);
-                            track.itemPositionSources[i] = pickups[currentPickupIndex].transform.position;
-                            track.conditionMascots[i].transform.position = track.itemPositionSources[i];
-                            track.conditionMascots[i].transform.rotation = pickups[currentPickupIndex].transform.rotation;
+                            if (i < track.conditionMascots.Length)
+                            {
+                                track.conditionMascots[i].SetActive(true);
+                                track.itemPositionSources[i] = pickups[currentPickupIndex].transform.position;
+                                track.conditionMascots[i].transform.position = track.itemPositionSources[i];
+                                track.conditionMascots[i].transform.rotation = pickups[currentPickupIndex].transform.rotation;
+                            }
                             print("Obtained " + pickups[currentPickupIndex].name + " (" + track.CountRemainingItems() + " items remaining)");
                             break;
                         }

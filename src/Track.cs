@@ -43,7 +43,7 @@ public class Track : MonoBehaviour
     {
         for (int i = 0; i < winConditions.Length; ++i)
         {
-            if (conditionMascots[i])
+            if (i < conditionMascots.Length && conditionMascots[i])
             {
                 conditionMascots[i].SetActive(itemWasObtained[i]);
 
