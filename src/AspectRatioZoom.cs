@@ -20,7 +20,7 @@ public class AspectRatioZoom : MonoBehaviour
 		Vector3 p = transform.localPosition;
 		// Scales height by aspect ratio relative to 4:3; a 16:9 portrait screen (1920/1080/0.75)
 		// gives about 2.37 times the initial height.
-		p.y = initialDistance * (float)Screen.height / (float)Screen.width / 0.75f * multiplier * secondMultiplier;
+		p.y = initialDistance * Screen.height / Screen.width / 0.75f * multiplier * secondMultiplier;
 		transform.localPosition = p;
 	}
 }

@@ -343,7 +343,7 @@ public class Game : MonoBehaviour
 			numberOfPositions = 1;
 		}
 		if(numberOfPositions > 0)
-			return result / (float) numberOfPositions;
+			return result / numberOfPositions;
 		// Returns zero when nothing is tracked, so callers must check SwipingTouchHeld before
 		// using the result.
 		return Vector3.zero;
@@ -353,7 +353,7 @@ public class Game : MonoBehaviour
 	{
 		// The gap between two lanes in lane phase; with 5 lanes it is 0.25, and phase runs from 0
 		// on the inner lane to 1 on the outer.
-		float laneOffset = 1f / (float)(laneCount - 1);
+		float laneOffset = 1f / (laneCount - 1);
 
 		int flippedSign = flipped ? -1 : 1;
 
@@ -433,7 +433,7 @@ public class Game : MonoBehaviour
 
 					if(horizontalSwipeEnoughDistance && canReceiveInput && carIsInTheMiddle)
 					{
-						SwitchLane(Mathf.Sign(swipeTotal.x) * laneOffset * (float) flippedSign);
+						SwitchLane(Mathf.Sign(swipeTotal.x) * laneOffset * flippedSign);
 						// Moving the x origin to the current point lets one held swipe step lane
 						// by lane.
 						swipeStart.x = swipingPosition.x;
