@@ -389,8 +389,7 @@ public class Game : MonoBehaviour
 
 				// The swipe is rotated back by 15 degrees, with the sign following flipped, to
 				// undo the tilt of the view before splitting it into x and y.
-				bool flip = flipped ^ false;
-				float flipRotation = (flip ? 1 : -1) * 15f; 
+				float flipRotation = (flipped ? 1 : -1) * 15f; 
 				Quaternion unrotation = Quaternion.Euler(0, 0, flipRotation); //screen is already rotated, so we must unrotate the surface we're using
 
 				swipeTotal = unrotation * swipeTotal;
@@ -1290,8 +1289,6 @@ public class Game : MonoBehaviour
 	{
 		if(score <= 0)
 			return gameName;
-
-		string newline = "\n";
 
 		// A positive score is shown as the amount followed by " $"; zero or less shows the game
 		// name.

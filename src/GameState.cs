@@ -21,11 +21,10 @@ public class GameState : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only the stored state changes; the previous state is read but nothing acts on it.
+	/// Only the stored state changes; nothing acts on the previous state.
 	/// </summary>
 	public static void GoTo(GameStates newState)
 	{
-		GameStates oldState = instance.currentState;
 		instance.currentState = newState;
 	}
 

@@ -275,7 +275,6 @@ public class Pickups : MonoBehaviour
         }
         else
         {
-            float radius = Game.GetLaneRadius(0.5f);
             float angle = 360 * Random.value;
 
             transform.eulerAngles = Vector3.up * angle;

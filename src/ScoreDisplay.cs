@@ -203,8 +203,6 @@ public class ScoreDisplay : MonoBehaviour
             return;
         }
 
-        Game game = Game.instance;
-
         SetTimerText();
     }
 

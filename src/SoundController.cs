@@ -71,7 +71,6 @@ public class SoundController : MonoBehaviour
         // The accumulator decays to zero over at most one second.
         screechAccumulator = Mathf.MoveTowards(Mathf.Clamp01(screechAccumulator), 0, Time.deltaTime * 1);
 
-        float pre = tireLoop.volume;
         tireLoop.volume = Mathf.MoveTowards(tireLoop.volume, (screechAccumulator) * tireLoopVolume * game.car.speedBoost, Time.deltaTime * 8);
         // Roughly one frame in twenty retunes the tire pitch within about a semitone either way.
         if (Random.Range(0, 20) == 0)

@@ -49,7 +49,6 @@ public class TrackSelectionManager : MonoBehaviour
 
     public void UpdateTrackGUI()
     {
-        int count = game.tracks.Length;
         int index = game.trackIndex;
         int page = 1 + index;
         string str = "LEVEL ";
