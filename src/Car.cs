@@ -242,7 +242,7 @@ public class Car : MonoBehaviour
             var pos = 0.5f * (transform.position + collision.collider.transform.position);
             // Pushing up at the midpoint between the car and the obstacle also tips the car. At
             // speedBoost 1 the force is 7500.
-            rb.AddForceAtPosition(1.5f * speedBoost * 5000f * Vector3.up, pos);
+            rb.AddForceAtPosition(1.5f * speedBoost * Game.explosionForce * Vector3.up, pos);
             game.BadCrash();
         }
     }

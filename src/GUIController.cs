@@ -224,9 +224,8 @@ public class GUIController : MonoBehaviour
 
 	public void TapControls ()
 	{
-		// Cycles through only the first two enum values, so a ControlTypes value at index 2 or
-		// above is never reached from here.
-		controlType = (ControlTypes) (((int)controlType+1)%2);
+		// Cycles through the control types before COUNT, which is never reached from here.
+		controlType = (ControlTypes) (((int)controlType+1)%(int)ControlTypes.COUNT);
 		controlsButtonText.text = controlType.ToString();
 		
 		Persistence.ControlType = controlType;

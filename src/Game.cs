@@ -1505,7 +1505,7 @@ public class Game : MonoBehaviour
 			Vector3 pos = 0.5f * (victim.transform.position + car.transform.position);
 			
 			victim.rb.AddForceAtPosition(2500 * Vector3.up, pos);
-			car.rb.AddForceAtPosition((gameOver ? 0.5f : 2) * 5000 * Vector3.up, pos);
+			car.rb.AddForceAtPosition((gameOver ? 0.5f : 2) * explosionForce * Vector3.up, pos);
 			
 			if(gameOver)
 				smallCrashSound.Play ();
