@@ -1538,7 +1538,7 @@ public class Game : MonoBehaviour
 		}
 	}
 
-	#region STATISCK
+	#region STATIC
 
 	/// <summary>
 	/// XOR with the same key twice gives back the input.

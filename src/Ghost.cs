@@ -50,7 +50,7 @@ public class Ghost : MonoBehaviour
 	public GameObject[] signalLeftObjects;
 	public GameObject[] signalRightObjects;
 	public Material[] materials;
-	int randomSecret; // An offset to add to frameCount to get a unique flash phase
+	int flashPhaseOffset; // An offset to add to frameCount to get a unique flash phase
 	public GameObject responsibleSign;
 	
 	/// <summary>
@@ -74,7 +74,7 @@ public class Ghost : MonoBehaviour
 		signalMesh.materials = mats;
 
 		// Per-ghost phase offset so the light flashing of different ghosts drifts out of step.
-		randomSecret = Random.Range(0, 255);
+		flashPhaseOffset = Random.Range(0, 255);
 	}
 
 	void Update()
@@ -119,8 +119,8 @@ public class Ghost : MonoBehaviour
 		// SIGNALLING
 		signalBrake = currentFrame.speedBoost < 1f || !running;
 		// Fast toggle has a 20-frame period, slow toggle 10 frames, each on for half the period.
-		bool toggleFast = ((Time.frameCount + randomSecret) % 20 < 10);
-		bool toggleSlow = ((Time.frameCount + randomSecret) % 10 < 5);
+		bool toggleFast = ((Time.frameCount + flashPhaseOffset) % 20 < 10);
+		bool toggleSlow = ((Time.frameCount + flashPhaseOffset) % 10 < 5);
 
 		// Direction signals are pretty complicated because ghosts might have
 		// more frames of duration in a particular section of track than the

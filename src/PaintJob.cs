@@ -17,12 +17,12 @@ public class PaintJob : MonoBehaviour
 	void Update()
 	{
 		// Out-of-range indices, including the default -1, restore the original materials.
-		bool usingReplacements = replaceAllMaterialsWithIndex < 0 || replaceAllMaterialsWithIndex >= replacements.Length;
+		bool usingOriginals = replaceAllMaterialsWithIndex < 0 || replaceAllMaterialsWithIndex >= replacements.Length;
 		Material[] mats = paintTarget.sharedMaterials;
 		for (int n = 0; n < mats.Length; n++)
 		{
 			// Assumes the material count has not grown since Start.
-			mats[n] = usingReplacements ? originalMaterials[n] : replacements[replaceAllMaterialsWithIndex];
+			mats[n] = usingOriginals ? originalMaterials[n] : replacements[replaceAllMaterialsWithIndex];
 		}
 		paintTarget.sharedMaterials = mats;
 	}

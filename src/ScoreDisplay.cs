@@ -141,11 +141,11 @@ public class ScoreDisplay : MonoBehaviour
         // Laps count only after the first pickup, measured from the progress rounded up at that
         // moment.
         float courseProgress = (game.gameOver || game.tookFirstPickup) ? game.car.courseProgress - game.car.ceiledProgressBeforeFirstPickup : 0;
-        int laneCount = Mathf.FloorToInt(Mathf.Max(0, courseProgress));
+        int lapCount = Mathf.FloorToInt(Mathf.Max(0, courseProgress));
         int seconds = Mathf.Max(0, Mathf.CeilToInt(game.gameTime));
         int racerCount = (game.ghosts.Count);
 
-            string str = Int2LCD(racerCount, 2) + " " + Int2LCD(seconds, 3) + " " + Int2LCD(laneCount, 2);
+            string str = Int2LCD(racerCount, 2) + " " + Int2LCD(seconds, 3) + " " + Int2LCD(lapCount, 2);
 
             return UpdateTimerLabels(str);
     }

@@ -84,9 +84,9 @@ public class TrackSelectionManager : MonoBehaviour
             gui.cars[i].actualCar.gameObject.SetActive(false);
         }
         game.pickupManager.gameObject.SetActive(false);
-        foreach (GameObject minigame in game.tracks[game.trackIndex].conditionMascots)
+        foreach (GameObject mascot in game.tracks[game.trackIndex].conditionMascots)
         {
-            minigame.SetActive(false);
+            mascot.SetActive(false);
         }
         game.holeInTheGround.SetActive(false);
         game.ghostsSpawned = 0;
